@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+
+namespace LocalizationResxPatcher {
+    class Patcher {
+        private const string FindString        = "SchemaVersion = \"1.0\"";
+        private const string ReplaceString     = "SchemaVersion = \"2.0\"";
+        private const string FindString2        = "SchemaVersion=\"1.0\"";
+        private const string ReplaceString2     = "SchemaVersion=\"2.0\"";
+
+
+        [STAThread]
+        static void Main(string[] args) {
+            System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+            Patcher p = new Patcher();
+            p.Run(args);
+        }
+        public void Run(string[] args) {
+            string sDirectory;
+            if (args.Length > 0)
+                sDirectory = args[0];
+            else {
+                Console.WriteLine("Processing all project files in the current directory");
+                sDirectory = Directory.GetCurrentDirectory();
+            }
+            DirectoryInfo d = new DirectoryInfo(sDirectory);
+            if(d==null)
+                return;
+            ProcessDirectoryFiles(d);
+            Console.WriteLine("Done.");
+        }
+
+        private void ProcessProj(string file) {
+            Console.Write("{0}\t", Path.GetFileName(file));
+            try {
+                string fileContents = string.Empty;
+                using (TextReader textReader = new StreamReader(file)) {
+                    fileContents = textReader.ReadToEnd();
+                }
+                string fileContents2 = fileContents.Replace(FindString, ReplaceString);
+                if (fileContents2 == fileContents)
+                    fileContents2 = fileContents.Replace(FindString2, ReplaceString2);
+                if (fileContents2 != fileContents) {
+                    FileAttributes faResx = File.GetAttributes(file);
+                    if ((faResx & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
+                        File.SetAttributes(file, faResx & ~FileAttributes.ReadOnly);
+
+
+                    using (TextWriter textWriter = new StreamWriter(file)) {
+                        textWriter.Write(fileContents2);
+                    }
+                    Console.WriteLine("Patched.");
+                }
+                else
+                    Console.WriteLine("Skipped.");
+            }
+            catch {
+                Console.WriteLine("Failed!");
+            }
+        }
+
+        private void ProcessDirectoryFiles(DirectoryInfo dir) {
+
+            foreach (FileInfo fileSourceResx in dir.GetFiles("*.csproj")) {
+                ProcessProj(fileSourceResx.FullName);
+            }
+            foreach (DirectoryInfo d in dir.GetDirectories()) {
+                ProcessDirectoryFiles(d);
+            }
+        }
+    }
+}
