@@ -24,7 +24,7 @@ namespace LocalizationResxPatcher {
                 sDirectory = Directory.GetCurrentDirectory();
             }
             DirectoryInfo d = new DirectoryInfo(sDirectory);
-            if(d==null)
+            if(!d.Exists)
                 return;
             ProcessDirectoryFiles(d);
             Console.WriteLine("Done.");
@@ -34,8 +34,10 @@ namespace LocalizationResxPatcher {
             Console.Write("{0}\t", Path.GetFileName(file));
             try {
                 string fileContents = string.Empty;
-                using (TextReader textReader = new StreamReader(file)) {
+                System.Text.Encoding encoding;
+                using (StreamReader textReader = new StreamReader(file, new System.Text.UTF8Encoding(false))) {
                     fileContents = textReader.ReadToEnd();
+                    encoding = textReader.CurrentEncoding;
                 }
                 string fileContents2 = fileContents.Replace(FindString, ReplaceString);
                 if (fileContents2 == fileContents)
@@ -46,7 +48,7 @@ namespace LocalizationResxPatcher {
                         File.SetAttributes(file, faResx & ~FileAttributes.ReadOnly);
 
 
-                    using (TextWriter textWriter = new StreamWriter(file)) {
+                    using (TextWriter textWriter = new StreamWriter(file, false, encoding)) {
                         textWriter.Write(fileContents2);
                     }
                     Console.WriteLine("Patched.");

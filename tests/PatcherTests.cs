@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using Xunit;
 
 namespace LocalizationResxPatcher {
@@ -37,9 +38,10 @@ namespace LocalizationResxPatcher {
             string dir = NewFolder("a.csproj", Spaced, "sub/b.csproj", Unspaced, "c.csproj", "<Project />", "d.txt", Spaced);
             string b = Path.Combine(dir, "sub", "b.csproj");
             File.SetAttributes(b, FileAttributes.ReadOnly);
+            File.WriteAllText(Path.Combine(dir, "a.csproj"), Spaced, Encoding.Unicode);
             string output = Run(dir);
-            Assert.Equal("SchemaVersion = \"2.0\"", File.ReadAllText(Path.Combine(dir, "a.csproj")));
-            Assert.Equal("SchemaVersion=\"2.0\"", File.ReadAllText(b));
+            Assert.Equal(Encoding.Unicode.GetBytes("\uFEFFSchemaVersion = \"2.0\""), File.ReadAllBytes(Path.Combine(dir, "a.csproj")));
+            Assert.Equal(Encoding.UTF8.GetBytes("SchemaVersion=\"2.0\""), File.ReadAllBytes(b));
             Assert.False(File.GetAttributes(b).HasFlag(FileAttributes.ReadOnly));
             Assert.Equal("<Project />", File.ReadAllText(Path.Combine(dir, "c.csproj")));
             Assert.Equal(Spaced, File.ReadAllText(Path.Combine(dir, "d.txt")));
@@ -48,6 +50,7 @@ namespace LocalizationResxPatcher {
             Assert.Contains("c.csproj\tSkipped.", output);
             Assert.DoesNotContain("d.txt", output);
             Assert.EndsWith("Done." + Environment.NewLine, output);
+            Assert.Equal("", Run(Path.Combine(dir, "missing")));
         }
 
         [Fact]
