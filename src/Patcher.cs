@@ -43,9 +43,9 @@ namespace LocalizationResxPatcher {
                 if (fileContents2 == fileContents)
                     fileContents2 = fileContents.Replace(FindString2, ReplaceString2);
                 if (fileContents2 != fileContents) {
-                    FileAttributes faResx = File.GetAttributes(file);
-                    if ((faResx & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
-                        File.SetAttributes(file, faResx & ~FileAttributes.ReadOnly);
+                    FileAttributes attributes = File.GetAttributes(file);
+                    if ((attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
+                        File.SetAttributes(file, attributes & ~FileAttributes.ReadOnly);
 
 
                     using (TextWriter textWriter = new StreamWriter(file, false, encoding)) {
@@ -63,8 +63,8 @@ namespace LocalizationResxPatcher {
 
         private void ProcessDirectoryFiles(DirectoryInfo dir) {
 
-            foreach (FileInfo fileSourceResx in dir.GetFiles("*.csproj")) {
-                ProcessProj(fileSourceResx.FullName);
+            foreach (FileInfo projectFile in dir.GetFiles("*.csproj")) {
+                ProcessProj(projectFile.FullName);
             }
             foreach (DirectoryInfo d in dir.GetDirectories()) {
                 ProcessDirectoryFiles(d);
