@@ -35,7 +35,7 @@ namespace LocalizationResxPatcher {
 
         [Fact]
         public void PatchesEveryProjectUnderTheNamedFolder() {
-            string dir = NewFolder("a.csproj", Spaced, "sub/b.csproj", Unspaced, "c.csproj", "<Project />", "d.txt", Spaced);
+            string dir = NewFolder("sub/b.csproj", Unspaced, "c.csproj", "<Project />", "d.txt", Spaced);
             string b = Path.Combine(dir, "sub", "b.csproj");
             File.SetAttributes(b, FileAttributes.ReadOnly);
             File.WriteAllText(Path.Combine(dir, "a.csproj"), Spaced, Encoding.Unicode);
